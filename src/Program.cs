@@ -31,6 +31,7 @@ internal static class Dock
     const long WS_CLIPSIBLINGS = 0x04000000;
     const long WS_EX_APPWINDOW = 0x00040000;
     const long WS_EX_TOOLWINDOW = 0x00000080;
+    const uint SWP_NOSIZE = 0x0001, SWP_NOMOVE = 0x0002;
     const uint SWP_NOZORDER = 0x0004, SWP_NOACTIVATE = 0x0010,
                SWP_FRAMECHANGED = 0x0020, SWP_SHOWWINDOW = 0x0040;
 
@@ -74,8 +75,10 @@ internal static class Dock
                     case "dock":
                     {
                         IntPtr c = H(p[1]), prt = H(p[2]);
-                        // Both handles are checked before any style is touched, so a stale handle
-                        // changes nothing.
+                        int x = int.Parse(p[3]), y = int.Parse(p[4]),
+                            w = int.Parse(p[5]), hh = int.Parse(p[6]);
+                        // All arguments are parsed and both handles are checked before any style is
+                        // touched, so a bad argument or a stale handle changes nothing.
                         if (!IsWindow(c) || !IsWindow(prt)) {
                             Console.WriteLine("err nowindow");
                             break;
@@ -94,8 +97,7 @@ internal static class Dock
                         // makes the removed frame take effect as the window is placed and shown at
                         // x, y, w, h.
                         SetParent(c, prt);
-                        SetWindowPos(c, IntPtr.Zero, int.Parse(p[3]), int.Parse(p[4]),
-                            int.Parse(p[5]), int.Parse(p[6]),
+                        SetWindowPos(c, IntPtr.Zero, x, y, w, hh,
                             SWP_NOZORDER | SWP_NOACTIVATE | SWP_FRAMECHANGED |
                             SWP_SHOWWINDOW);
                         Console.WriteLine("ok");
@@ -128,6 +130,9 @@ internal static class Dock
                         s2 |= WS_CAPTION | WS_SYSMENU |
                               WS_THICKFRAME | WS_MINIMIZEBOX | WS_MAXIMIZEBOX;
                         SetWindowLongPtrW(c, GWL_STYLE, new IntPtr(s2));
+                        // SWP_FRAMECHANGED makes the restored frame take effect, in place.
+                        SetWindowPos(c, IntPtr.Zero, 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE |
+                            SWP_NOZORDER | SWP_NOACTIVATE | SWP_FRAMECHANGED);
                         Console.WriteLine("ok");
                         break;
                     }

@@ -81,11 +81,14 @@ intptr_t SetWindowLongPtrW(intptr_t h, int i, intptr_t v)
     return old;
 }
 
+/* Honours SWP_NOSIZE (1), SWP_NOMOVE (2) and SWP_SHOWWINDOW; the other flags mean nothing on X. */
 int SetWindowPos(intptr_t h, intptr_t after, int x, int y, int w, int hh, unsigned int flags)
 {
+    XWindowChanges to = { x, y, w, hh };
     if (!ready())
         return 0;
-    XMoveResizeWindow(dpy, h, x, y, w, hh);
+    XConfigureWindow(dpy, h, (flags & 1 ? 0 : CWWidth | CWHeight) | (flags & 2 ? 0 : CWX | CWY),
+        &to);
     if (flags & 0x40)   /* SWP_SHOWWINDOW */
         XMapWindow(dpy, h);
     return done();
