@@ -124,12 +124,12 @@ internal static class Dock
                         // Hides the window before it is reparented to the desktop and restyled.
                         ShowWindow(c, 0);
                         SetParent(c, IntPtr.Zero);
-                        long s2 = GetWindowLongPtrW(c, GWL_STYLE).ToInt64();
+                        long s = GetWindowLongPtrW(c, GWL_STYLE).ToInt64();
                         // Puts back the caption and frame bits that dock cleared.
-                        s2 &= ~WS_CHILD;
-                        s2 |= WS_CAPTION | WS_SYSMENU |
-                              WS_THICKFRAME | WS_MINIMIZEBOX | WS_MAXIMIZEBOX;
-                        SetWindowLongPtrW(c, GWL_STYLE, new IntPtr(s2));
+                        s &= ~WS_CHILD;
+                        s |= WS_CAPTION | WS_SYSMENU |
+                             WS_THICKFRAME | WS_MINIMIZEBOX | WS_MAXIMIZEBOX;
+                        SetWindowLongPtrW(c, GWL_STYLE, new IntPtr(s));
                         // SWP_FRAMECHANGED makes the restored frame take effect, in place.
                         SetWindowPos(c, IntPtr.Zero, 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE |
                             SWP_NOZORDER | SWP_NOACTIVATE | SWP_FRAMECHANGED);
